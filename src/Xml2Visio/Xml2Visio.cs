@@ -95,8 +95,8 @@ namespace Xml2Visio
                 /// Get the path of the generator (this code), we need path to the stencil.
                 /// </summary>
                 string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                path = path.Substring(0, path.LastIndexOf("\\"));
-                path = path + "\\metaauto.vss";
+                path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
+                path = path + Path.DirectorySeparatorChar + "metaauto.vss";
 
                 /// <summary>
                 /// Create new document.
@@ -165,7 +165,7 @@ namespace Xml2Visio
             int ch = src.IndexOf(":");
             if (ch > 0)
                 return src;
-            return Directory.GetCurrentDirectory() + "\\" + src;
+            return Path.GetFullPath(src);
         }
     }
 }
