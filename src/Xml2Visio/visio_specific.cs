@@ -78,13 +78,13 @@ namespace Xml2Visio
         /// <param name="automataPage">page on visio vsd we add the shapes</param>
 		private void ProcessAutomata(Automata automata, Page automataPage)
 		{
-			foreach(State chieldState in automata.MainState.Children.Values)
+			foreach(State childState in automata.MainState.Children.Values)
 			{
 				/// <summary>
 				/// define type of shape for the child state
 				/// </summary>
 				Visio.Master stateShapeMaster = null;
-				if(chieldState.Children.Count == 0)
+				if(childState.Children.Count == 0)
 				{
 					stateShapeMaster = StateMaster;
 				}
@@ -100,22 +100,22 @@ namespace Xml2Visio
 				Shape stateShape = automataPage.Drop(stateShapeMaster, (counter % 5) * 3, counter / 5);
                 counter++;
 					
-				if(chieldState.Children.Count == 0)
+				if(childState.Children.Count == 0)
 				{
                     /// <summary>
                     /// Fill the state shape
                     /// </summary>
-					FillStateShape(chieldState, stateShape);
+					FillStateShape(childState, stateShape);
 				}
 				else
 				{
-					ProcessState(chieldState, stateShape, automataPage);
+					ProcessState(childState, stateShape, automataPage);
 				}
 
 				/// <summary>
 				/// Add state shape to the state mapping collection
 				/// </summary>
-				stateToShape[chieldState] = stateShape;
+				stateToShape[childState] = stateShape;
 			}
 
             /// <summary>
@@ -130,9 +130,9 @@ namespace Xml2Visio
         /// <param name="automata"></param>
         private void ProcessConnections(Automata automata, Page automataPage)
 		{
-			foreach( State chieldState in automata.MainState.Children.Values)
+			foreach( State childState in automata.MainState.Children.Values)
 			{
-                ProcessStateConnections(chieldState, false, automataPage);
+                ProcessStateConnections(childState, false, automataPage);
             }
         }
 
@@ -175,9 +175,9 @@ namespace Xml2Visio
 					}
 				}
 			}
-			foreach(State chieldState in fromState.Children.Values)
+			foreach(State childState in fromState.Children.Values)
 			{
-				ProcessStateConnections(chieldState,true, automataPage);
+				ProcessStateConnections(childState,true, automataPage);
 			}
         }
         private string ProcessCondition(Condition condition)
@@ -206,13 +206,13 @@ namespace Xml2Visio
 
         private void ProcessState(State state, Shape currentShape, IVPage automataPage)
 		{
-			foreach(State chieldState in state.Children.Values)
+			foreach(State childState in state.Children.Values)
 			{
 				/// <summary>
-				/// Define type of the shape for the chieldState
+				/// Define type of the shape for the childState
 				/// </summary>
 				Visio.Master stateShapeMaster = null;
-				if(chieldState.Children.Count == 0)
+				if(childState.Children.Count == 0)
 				{
 					stateShapeMaster = StateMaster;
 				}
@@ -226,22 +226,22 @@ namespace Xml2Visio
 				Shape stateShape = currentShape.Drop(stateShapeMaster, (counter % 5) * 3, counter / 5);
                 counter++;
 				currentShape.Layout();
-				if(chieldState.Children.Count == 0)
+				if(childState.Children.Count == 0)
 				{
                     /// <summary>
                     /// Fill the state shape
                     /// </summary>
-					FillStateShape(chieldState,stateShape);
+					FillStateShape(childState,stateShape);
 				}
 				else
 				{
-					ProcessState(chieldState,stateShape.Shapes.get_ItemU("SW_StateGroup"), automataPage);
+					ProcessState(childState,stateShape.Shapes.get_ItemU("SW_StateGroup"), automataPage);
 				}
 
 				/// <summary>
 				/// Add state shape to the state mapping collection
 				/// </summary>
-				stateToShape[chieldState] = stateShape;
+				stateToShape[childState] = stateShape;
 			}
 		}
 
