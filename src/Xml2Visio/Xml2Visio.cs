@@ -54,7 +54,7 @@ namespace Xml2Visio
                 System.Diagnostics.Trace.WriteLine(excp.ToString());
                 return;
             }
-            System.Diagnostics.Trace.WriteLine(String.Format("OK"));
+            System.Diagnostics.Trace.WriteLine("OK");
 
             /// <summary>
             /// Step 2. Parsing xml document.
@@ -80,7 +80,7 @@ namespace Xml2Visio
                 System.Diagnostics.Trace.WriteLine(excp.ToString());
                 return;
             }
-            System.Diagnostics.Trace.WriteLine(String.Format("OK"));
+            System.Diagnostics.Trace.WriteLine("OK");
 
             /// <summary>
             /// Step 2.1. Create visio document.
@@ -115,7 +115,7 @@ namespace Xml2Visio
                 System.Diagnostics.Trace.WriteLine(excp.ToString());
                 return;
             }
-            System.Diagnostics.Trace.WriteLine(String.Format("OK"));
+            System.Diagnostics.Trace.WriteLine("OK");
 
             /// <summary>
             /// Step 2.5-2.7. Create visio objects on visio document
@@ -151,7 +151,7 @@ namespace Xml2Visio
                 System.Diagnostics.Trace.WriteLine(excp.ToString());
                 return;
             }
-            System.Diagnostics.Trace.WriteLine(String.Format("OK"));
+            System.Diagnostics.Trace.WriteLine("OK");
             app.Quit();
         }
 

@@ -149,29 +149,29 @@ namespace Xml2Visio
 			{
 				Shape toShape =(Shape) stateToShape[toState];
 
-				foreach(Connector connection in (ArrayList)fromState.Connections[toState])
+				foreach(Connector connection in fromState.Connections[toState])
 				{
 					Shape connectorShape = automataPage.Drop(ConnectorMaster, 1,1);
 					FillConnector(connection, connectorShape);
 
-					Visio.Cell fromCell = connectorShape.get_CellsSRC((short)1, (short)4, 0);
+					Visio.Cell fromCell = connectorShape.get_CellsSRC(1, 4, 0);
 					if(isGrouped)
 					{
-						fromCell.GlueTo(fromShape.get_CellsSRC((short)7,0,0));
+						fromCell.GlueTo(fromShape.get_CellsSRC(7,0,0));
 					}
 					else
 					{
-						fromCell.GlueTo(fromShape.get_CellsSRC((short)1,1,0));
+						fromCell.GlueTo(fromShape.get_CellsSRC(1,1,0));
 					}
 
-					Visio.Cell toCell = connectorShape.get_CellsSRC((short)1, (short)4, 2);
+					Visio.Cell toCell = connectorShape.get_CellsSRC(1, 4, 2);
 					if(isGrouped)
 					{
-						toCell.GlueTo(toShape.get_CellsSRC((short)7,0,0));
+						toCell.GlueTo(toShape.get_CellsSRC(7,0,0));
 					}
 					else
 					{
-						toCell.GlueTo(toShape.get_CellsSRC((short)1,1,0));
+						toCell.GlueTo(toShape.get_CellsSRC(1,1,0));
 					}
 				}
 			}
@@ -317,8 +317,7 @@ namespace Xml2Visio
 
         private void FillConditionShape(Condition condition, Shape shape)
         {
-            string text = ProcessCondition(condition);
-            shape.Text = text;
+            shape.Text = ProcessCondition(condition);
         }
     }
 }
